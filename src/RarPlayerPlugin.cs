@@ -4,10 +4,7 @@ using System.Diagnostics;
 
 using MediaPortal.GUI.Library;
 using MediaPortal.Player;
-using MediaPortal.Ripper;
 using MediaPortal.Util;
-using MediaPortal.Configuration;
-using MediaPortal.Profile;
 
 namespace MediaPortal.Plugins
 {
