@@ -182,7 +182,7 @@ namespace MediaPortal.Plugins
 
         /// <summary>
         /// Returns the full path of the first file on M: named UNPACKED with any extension, or an
-        /// empty string when M: holds no such file.
+        /// empty string when M: was not made or holds no such file (then it is unmounted).
         /// </summary>
         string MountRar(string filename)
         {
@@ -263,13 +263,19 @@ namespace MediaPortal.Plugins
             fakeProcess.WaitForExit();
 
             DirectoryInfo diM = new DirectoryInfo("M:\\");
-            // If M: does not exist at this point, GetFiles throws and the exception leaves Play.
+            // If M: was not made, nothing was unpacked.
+            if (!diM.Exists)
+            {
+                return "";
+            }
             FileInfo[] mFiles = diM.GetFiles("UNPACKED.*");
             if (mFiles.Length > 0)
             {
                 return mFiles[0].FullName;
             }
 
+            // Nothing plays from a drive without the file, so it is unmounted again.
+            UnmountRar();
             return "";
         }
 

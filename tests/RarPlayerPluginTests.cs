@@ -88,13 +88,13 @@ public class RarPlayerPluginTests : IDisposable
     }
 
     [Fact]
-    public void PlaysNothingFromAnEmptyArchiveAndThrowsForAMissingOne()
+    public void PlaysNothingFromAnEmptyOrMissingArchive()
     {
         Assert.False(_player.Play("data/empty.rar"));
         Assert.Empty(_sent);
 
-        // The drive left by the empty archive is removed first; then no drive is made.
-        Assert.Throws<DirectoryNotFoundException>(() => _player.Play("data/missing.rar"));
+        // No drive is made for a missing archive.
+        Assert.False(_player.Play("data/missing.rar"));
         Assert.Empty(_sent);
     }
 }
