@@ -246,21 +246,21 @@ namespace MediaPortal.Plugins
             }
             
             // Create the argument for this file
-            string fakeArgs = "-a -t proxy -m M: -u 5 -o ro,rem,ip -f 127.0.0.1:32123 -b 0 -s 31G";
+            string mountArgs = "-a -t proxy -m M: -u 5 -o ro,rem,ip -f 127.0.0.1:32123 -b 0 -s 31G";
 
             // Prepare the process to start
-            Process fakeProcess = new Process();
-            fakeProcess.StartInfo.FileName = "imdisk.exe";
-            fakeProcess.StartInfo.WorkingDirectory = ".";	// folder of the application 
-            fakeProcess.StartInfo.Arguments = fakeArgs;
-            fakeProcess.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;	// start it minimized 
-            fakeProcess.StartInfo.UseShellExecute = false;  // We only want to extract it and there's nothing to do
+            Process mountProcess = new Process();
+            mountProcess.StartInfo.FileName = "imdisk.exe";
+            mountProcess.StartInfo.WorkingDirectory = ".";	// folder of the application 
+            mountProcess.StartInfo.Arguments = mountArgs;
+            mountProcess.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;	// start it minimized 
+            mountProcess.StartInfo.UseShellExecute = false;  // We only want to extract it and there's nothing to do
 
             // Start the process
-            fakeProcess.Start();
+            mountProcess.Start();
 
             // The drive must exist before M: is listed below.
-            fakeProcess.WaitForExit();
+            mountProcess.WaitForExit();
 
             DirectoryInfo diM = new DirectoryInfo("M:\\");
             // If M: was not made, nothing was unpacked.
